@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using System.Windows.Forms;
 using AndResistanceWasFutile.Components;
 using AndResistanceWasFutile.Graphics;
@@ -20,7 +21,7 @@ namespace AndResistanceWasFutile
 
         public World(int width, int height)
         {
-            Map = Map.Load(Application.StartupPath + "\\escape.xml");
+            Map = Map.Load(Path.Combine(Application.StartupPath, "escape.xml"));
 
             Renderer = new Renderer(width, height, "Escape");
             Renderer.SetupScreen();
@@ -99,7 +100,7 @@ namespace AndResistanceWasFutile
             SystemManager.GetSystem<CollisionSystem>().RegisterEntity(player);
             SystemManager.GetSystem<HidSystem>().RegisterEntity(player);
             SystemManager.GetSystem<CameraSystem>().RegisterEntity(player);
-            SystemManager.GetSystem<ScriptSystem>().RegisterEntity(player, new ScriptComponent { ScriptPath = Application.StartupPath + "\\player.txt" });
+            SystemManager.GetSystem<ScriptSystem>().RegisterEntity(player, new ScriptComponent { ScriptPath = Path.Combine(Application.StartupPath, "player.txt") });
             SystemManager.GetSystem<AnimationSystem>().RegisterEntity(player, new AnimationComponent { NoFrames = 0, Speed = 5, StartFrame = 0, Repeat = 0 });
 
             //Player-Body
@@ -129,7 +130,7 @@ namespace AndResistanceWasFutile
             SystemManager.GetSystem<HidSystem>().RegisterEntity(cannon);
             SystemManager.GetSystem<RenderSystem>().RegisterEntity(cannon, new RenderComponent { LayerId = 3, RenderInfo = Map.Layers[3].Sprites[2] });
             SystemManager.GetSystem<AnimationSystem>().RegisterEntity(cannon, new AnimationComponent { NoFrames = 0, Speed = 5, StartFrame = 31, Repeat = 0 });
-            SystemManager.GetSystem<ScriptSystem>().RegisterEntity(cannon, new ScriptComponent { ScriptPath = Application.StartupPath + "\\cannon.txt" });
+            SystemManager.GetSystem<ScriptSystem>().RegisterEntity(cannon, new ScriptComponent { ScriptPath = Path.Combine(Application.StartupPath, "cannon.txt") });
 
             //Blocks
             foreach (var r in Map.Layers[1].Sprites)

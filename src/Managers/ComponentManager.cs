@@ -85,11 +85,13 @@ namespace AndResistanceWasFutile.Managers
         }
 
         /// <summary>
-        /// Only replaces the entry on the entity; the other two indexes are left as they were.
+        /// Replaces the entry on the entity and lists the entity and the component in the other two
+        /// indexes, so systems that walk them see a component the entity did not have before.
         /// </summary>
         public static void SetComponent(Entity e, IComponent c)
         {
             ComponentsOnEntity[e][c.GetType()] = c;
+            RegisterComponent(c, e);
         }
 
         /// <summary>

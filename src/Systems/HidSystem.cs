@@ -89,7 +89,7 @@ namespace AndResistanceWasFutile.Systems
                 if(PassedFrames%TagManager.GetEntityByName("player").GetComponent<FulComponent>().FireRate != 0) { PassedFrames++; break; }
                 PassedFrames++;
 
-                    _world.Engine.Play2D(System.Windows.Forms.Application.StartupPath + "\\sound\\pang2.wav", false);
+                    _world.Engine.Play2D(System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "sound", "pang2.wav"), false);
 
                     // The camera is the negated, truncated position of the shooting entity.
                     var cameraPosition = new Vector2((int)-e.GetComponent<PositionComponent>().X,(int)-e.GetComponent<PositionComponent>().Y);

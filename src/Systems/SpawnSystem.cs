@@ -48,7 +48,7 @@ namespace AndResistanceWasFutile.Systems
                     SystemManager.GetSystem<PhysicsSystem>().RegisterEntity(e2);
                     SystemManager.GetSystem<ScriptSystem>().RegisterEntity(e2, new Components.ScriptComponent
                     {
-                        ScriptPath = System.Windows.Forms.Application.StartupPath + "\\enemy.txt"
+                        ScriptPath = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "enemy.txt")
                     });
                     SystemManager.GetSystem<AnimationSystem>().RegisterEntity(e2, new Components.AnimationComponent
                     {
