@@ -103,7 +103,8 @@ public sealed class Game : IDisposable
     }
 
     /// <summary>
-    /// The colour of a window pixel, from the top-left, as drawn last.
+    /// The colour of a window pixel, from the top-left, in the last frame drawn: Mesa keeps it in
+    /// the back buffer after the swap.
     /// </summary>
     public int[] Pixel(int x, int y)
     {

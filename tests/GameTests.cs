@@ -134,7 +134,10 @@ public class GameTests
             PointAt(game, enemy);
             Game.Xdotool("mousedown 1");
             game.WaitFor(w => enemy.GetComponent<FulComponent>().Dead);
+            // cannon.txt shows the cannon's firing frame while the left button fires.
+            game.WaitFor(w => w.Map.Layers[3].Sprites[2].TextureCoord.X == 30 * 16);
             Game.Xdotool("mouseup 1");
+            game.WaitFor(w => w.Map.Layers[3].Sprites[2].TextureCoord.X == 31 * 16);
 
             int health = game.Do(w => PlayerEntity.GetComponent<FulComponent>().Health);
             Assert.Equal("And resistance was futile. Kills:1 Health: " + health, game.World.Renderer.Title);
