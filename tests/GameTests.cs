@@ -209,6 +209,7 @@ public class GameTests
             game.Do(w =>
             {
                 var blueprint = w.Map.Layers[2].Sprites[0];
+                Assert.Equal(6, TagManager.GetEntitiesByTag("enemies").Count);
                 foreach (Entity button in buttons.Take(2))
                 {
                     Assert.Equal(5 * 16, button.GetComponent<RenderComponent>().RenderInfo.TextureCoord.X);
