@@ -15,7 +15,7 @@ namespace AndResistanceWasFutile.Components
         public float FrameWidth;
         public float FrameHeight;
 
-        public int StartFrame = -1;
+        public int StartFrame;
 
         public int Direction = 1;
 

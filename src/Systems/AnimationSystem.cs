@@ -57,8 +57,8 @@ namespace AndResistanceWasFutile.Systems
                     }
 
 
-                    // StartFrame defaults to -1, so for example CurrentFrame 1 gives strip column
-                    // 0.
+                    // StartFrame defaults to 0, so for example CurrentFrame 1 gives strip column
+                    // 1.
                     int frame = c.CurrentFrame + c.StartFrame;
 
                     // Texture coordinates are rebuilt with the row fixed at the top of the
