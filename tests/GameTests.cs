@@ -109,6 +109,29 @@ public class GameTests
 
             Game.Xdotool("keydown a");
             game.WaitFor(w => PlayerX(w) < right - 20);
+
+            // A position handed to PositionSystem is the one it moves, and an animation that keeps
+            // StartFrame's default stays on its strip when it wraps round.
+            var position = new PositionComponent();
+            var render = new RenderComponent { LayerId = 2, RenderInfo = game.Do(w => w.Map.Layers[2].Sprites[0]) };
+            var animation = new AnimationComponent { Repeat = 1 };
+            game.Do(w =>
+            {
+                var sprite = new Entity();
+                SystemManager.GetSystem<PositionSystem>().RegisterEntity(sprite, position);
+                SystemManager.GetSystem<RenderSystem>().RegisterEntity(sprite, render);
+                SystemManager.GetSystem<AnimationSystem>().RegisterEntity(sprite, animation);
+                sprite.GetComponent<VelocityComponent>().DX = -1;
+                return true;
+            });
+            var columns = new System.Collections.Generic.HashSet<float>();
+            game.WaitFor(w =>
+            {
+                columns.Add(render.RenderInfo.TextureCoord.X / 16);
+                return animation.Repeat < 0;
+            });
+            Assert.All(columns, column => Assert.InRange(column, 0, 3));
+            Assert.True(position.X > 0);
         }
     }
 

@@ -44,6 +44,11 @@ namespace AndResistanceWasFutile.Systems
             {
                 _entities.Add(e);
             }
+
+            foreach (IComponent comp in c)
+            {
+                ComponentManager.RegisterComponent(comp, e);
+            }
         }
     }
 }

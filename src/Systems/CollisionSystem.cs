@@ -89,6 +89,11 @@ namespace AndResistanceWasFutile.Systems
                 _entities.Add(e);
             }
 
+            foreach (IComponent comp in c)
+            {
+                ComponentManager.RegisterComponent(comp, e);
+            }
+
             // Each registered entity also becomes solid and collidable.
             ComponentManager.RegisterComponent(new SolidComponent(), e);
             ComponentManager.RegisterComponent(new CollisionComponent(), e);

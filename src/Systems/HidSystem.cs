@@ -253,8 +253,8 @@ namespace AndResistanceWasFutile.Systems
         }
 
         /// <summary>
-        /// Also gives the entity a new VelocityComponent, which replaces whatever velocity it
-        /// already had.
+        /// Attaches the given components and a new VelocityComponent, which an entity that already
+        /// has a velocity does not take.
         /// </summary>
         public void RegisterEntity(Entity e, params IComponent[] c)
         {
@@ -263,6 +263,8 @@ namespace AndResistanceWasFutile.Systems
             else if (!_entities.Contains(e))
                 _entities.Add(e);
 
+            foreach (IComponent comp in c)
+                ComponentManager.RegisterComponent(comp, e);
             ComponentManager.RegisterComponent(new VelocityComponent(), e);
         }
     }

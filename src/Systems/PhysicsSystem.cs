@@ -37,6 +37,8 @@ namespace AndResistanceWasFutile.Systems
             else if (!_entities.Contains(e))
                 _entities.Add(e);
 
+            foreach (IComponent comp in c)
+                ComponentManager.RegisterComponent(comp, e);
             ComponentManager.RegisterComponent(new VelocityComponent(), e);
         }
     }

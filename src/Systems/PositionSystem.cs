@@ -48,9 +48,9 @@ namespace AndResistanceWasFutile.Systems
 
                 foreach (Entity o in TagManager.GetEntitiesByTag("enemies"))
                 {
-                    // A dead enemy is removed only once both velocity parts are below 0.1. DY
-                    // keeps growing through gravity, so DX alone does not decide it.
-                    if (o.GetComponent<VelocityComponent>().DX < .1 && o.GetComponent<VelocityComponent>().DY < .1 && o.GetComponent<FulComponent>().Dead)
+                    // A dead enemy is removed only once both velocity parts are below 0.1 either
+                    // way. DY keeps growing through gravity, so DX alone does not decide it.
+                    if (System.Math.Abs(o.GetComponent<VelocityComponent>().DX) < .1 && System.Math.Abs(o.GetComponent<VelocityComponent>().DY) < .1 && o.GetComponent<FulComponent>().Dead)
                     {
                         ComponentManager.RemoveComponent<ScriptComponent>(o);
                         ComponentManager.RemoveComponent<SolidComponent>(o);
@@ -72,6 +72,8 @@ namespace AndResistanceWasFutile.Systems
             else if (!_entities.Contains(e))
                 _entities.Add(e);
 
+            foreach (IComponent comp in c)
+                ComponentManager.RegisterComponent(comp, e);
             ComponentManager.RegisterComponent(new VelocityComponent(), e);
         }
     }
