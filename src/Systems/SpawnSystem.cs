@@ -75,8 +75,8 @@ namespace AndResistanceWasFutile.Systems
             else if (!_entities.Contains(e))
                 _entities.Add(e);
 
-            // Falls back to a new AnimationComponent when no component is passed.
-            ComponentManager.RegisterComponent(c.Length>0?c[0]: new Components.AnimationComponent(), e);
+            // Falls back to a new SpawnComponent when no component is passed.
+            ComponentManager.RegisterComponent(c.Length>0?c[0]: new Components.SpawnComponent(), e);
         }
     }
 }
