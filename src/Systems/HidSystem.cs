@@ -23,18 +23,18 @@ namespace AndResistanceWasFutile.Systems
         private readonly World _world;
         private readonly MouseDevice _m;
         private readonly KeyboardDevice _k;
-        private int kils;
+        private int _kills;
         /// <summary>
         /// Enemies already counted as kills, so an enemy still under the cursor on later shots adds
         /// no second kill and no second blood effect.
         /// </summary>
-        private readonly List<Entity> rendanPang = new List<Entity>();
+        private readonly List<Entity> _killedEnemies = new List<Entity>();
 
         public HidSystem(World world)
         {
             _world = world;
-            _m = ((GameWindow)world.Renderer).Mouse;
-            _k = ((GameWindow)_world.Renderer).Keyboard;
+            _m = world.Renderer.Mouse;
+            _k = _world.Renderer.Keyboard;
             _m.ButtonUp += MouseUp;
         }
 
@@ -123,10 +123,10 @@ namespace AndResistanceWasFutile.Systems
                             o.GetComponent<VelocityComponent>().DX = 1;
                             o.GetComponent<MouseComponent>().Left = true;
 
-                            if (!rendanPang.Contains(o))
+                            if (!_killedEnemies.Contains(o))
                             {
-                                rendanPang.Add(o);
-                                ((NativeWindow)_world.Renderer).Title = "And resistance was futile. Kills:" + ++kils
+                                _killedEnemies.Add(o);
+                                _world.Renderer.Title = "And resistance was futile. Kills:" + ++_kills
                                     + " Health: " + TagManager.GetEntityByName("player").GetComponent<FulComponent>().Health;
                                 // The blood effect chosen depends on the enemy's start frame and
                                 // the frame it was hit on: frames 0 to 1, 2 (plus any frame past
