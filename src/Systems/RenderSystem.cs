@@ -25,25 +25,25 @@ namespace AndResistanceWasFutile.Systems
         {
             foreach (var entity in ComponentManager.GetEntities<RenderComponent>())
             {
-                Vertex verty = ComponentManager.GetComponent<RenderComponent>(entity).RenderInfo;
+                Vertex vertex = ComponentManager.GetComponent<RenderComponent>(entity).RenderInfo;
                 PositionComponent pos = ComponentManager.GetComponent<PositionComponent>(entity);
 
                 ComponentManager.GetComponent<RenderComponent>(entity).RenderInfo = new Vertex
                 {
-                    Size = verty.Size,
-                    TextureCoord = verty.TextureCoord,
+                    Size = vertex.Size,
+                    TextureCoord = vertex.TextureCoord,
                     Position = new Vector2(pos.X, pos.Y),
                 };
             }
 
-            DoThing();
+            UpdateLayerSprites();
         }
 
         /// <summary>
         /// Each layer that has render components gets its sprite list replaced with only those
         /// components. Layers with none keep their old sprites.
         /// </summary>
-        public void DoThing()
+        public void UpdateLayerSprites()
         {
             var components = ComponentManager.GetComponents<RenderComponent>();
             foreach (var id in components.GroupBy(p => p.LayerId).Select(p => p.Key))
