@@ -162,12 +162,12 @@ namespace AndResistanceWasFutile
                 {
                     ComponentManager.RegisterComponent(new ParallaxComponent { LayerId = 4, ParallaxFactorY = 0.3f }, parallaxStars);
 
-                    // butCon is the blueprint the spawn buttons copy, not a button itself.
-                    var butCon = new Entity();
-                    ComponentManager.RegisterComponent(new MouseComponent(), butCon);
+                    // The enemy the spawn buttons copy, not a button itself.
+                    var enemyBlueprint = new Entity();
+                    ComponentManager.RegisterComponent(new MouseComponent(), enemyBlueprint);
 
-                    SystemManager.GetSystem<RenderSystem>().RegisterEntity(butCon, new RenderComponent { LayerId = 2, RenderInfo = Map.Layers[2].Sprites[0] });
-                    SystemManager.GetSystem<PositionSystem>().RegisterEntity(butCon);
+                    SystemManager.GetSystem<RenderSystem>().RegisterEntity(enemyBlueprint, new RenderComponent { LayerId = 2, RenderInfo = Map.Layers[2].Sprites[0] });
+                    SystemManager.GetSystem<PositionSystem>().RegisterEntity(enemyBlueprint);
                     {
                         // One copy count per sprite on layer 5, in sprite order; more than twelve
                         // sprites would index past the end of this list.
@@ -176,27 +176,27 @@ namespace AndResistanceWasFutile
 
                         foreach (var r in Map.Layers[5].Sprites)
                         {
-                            var but = new Entity();
-                            SystemManager.GetSystem<PositionSystem>().RegisterEntity(but);
+                            var button = new Entity();
+                            SystemManager.GetSystem<PositionSystem>().RegisterEntity(button);
                             // Buttons stay still horizontally; DX can only be set here because
                             // PositionSystem registration just supplied the velocity component.
-                            but.GetComponent<VelocityComponent>().DX = 0;
-                            SystemManager.GetSystem<RenderSystem>().RegisterEntity(but, new RenderComponent { LayerId = 5, RenderInfo = r });
-                            but.RegisterComponent(new SpawnComponent());
+                            button.GetComponent<VelocityComponent>().DX = 0;
+                            SystemManager.GetSystem<RenderSystem>().RegisterEntity(button, new RenderComponent { LayerId = 5, RenderInfo = r });
+                            button.RegisterComponent(new SpawnComponent());
 
                             // The trigger holds the components to apply when hit: spawn copies of
-                            // butCon and play a four-frame animation; Hit starts at -1.
+                            // the blueprint and play a four-frame animation; Hit starts at -1.
                             ComponentManager.RegisterComponent(
                                 new TriggerComponent
                                 {
                                     Component = new List<IComponent>
                                     {
-                                        new SpawnComponent{ Blueprint = butCon, Copies = copies[count] },
+                                        new SpawnComponent{ Blueprint = enemyBlueprint, Copies = copies[count] },
                                         new AnimationComponent{ NoFrames = 4, Speed = 5, StartFrame = 2}
                                     },
-                                    Entity = but,
+                                    Entity = button,
                                     Hit = -1
-                                }, but
+                                }, button
                             );
                             count++;
                         }
