@@ -31,26 +31,26 @@ namespace AndResistanceWasFutile.Systems
                 // the spawner is empty.
                 if (s.Copies-- > 0)
                 {
-                    var e2 = Extensions.DeepClone(e.GetComponent<Components.SpawnComponent>().Blueprint);
-                    TagManager.RegisterEntityTag("enemies", e2);
-                    ComponentManager.RegisterComponent(new Components.MouseComponent(), e2);
-                    ComponentManager.RegisterComponent(new Components.FulComponent(), e2);
+                    var enemy = Extensions.DeepClone(e.GetComponent<Components.SpawnComponent>().Blueprint);
+                    TagManager.RegisterEntityTag("enemies", enemy);
+                    ComponentManager.RegisterComponent(new Components.MouseComponent(), enemy);
+                    ComponentManager.RegisterComponent(new Components.FulComponent(), enemy);
                     // Render registration must come before the position changes below, since it
                     // creates the PositionComponent from the blueprint vertex.
-                    SystemManager.GetSystem<CollisionSystem>().RegisterEntity(e2);
-                    SystemManager.GetSystem<RenderSystem>().RegisterEntity(e2, new Components.RenderComponent
+                    SystemManager.GetSystem<CollisionSystem>().RegisterEntity(enemy);
+                    SystemManager.GetSystem<RenderSystem>().RegisterEntity(enemy, new Components.RenderComponent
                     {
                         LayerId = 2,
                         RenderInfo = e.GetComponent<Components.SpawnComponent>().Blueprint
                             .GetComponent<Components.RenderComponent>().RenderInfo
                     });
-                    SystemManager.GetSystem<PositionSystem>().RegisterEntity(e2);
-                    SystemManager.GetSystem<PhysicsSystem>().RegisterEntity(e2);
-                    SystemManager.GetSystem<ScriptSystem>().RegisterEntity(e2, new Components.ScriptComponent
+                    SystemManager.GetSystem<PositionSystem>().RegisterEntity(enemy);
+                    SystemManager.GetSystem<PhysicsSystem>().RegisterEntity(enemy);
+                    SystemManager.GetSystem<ScriptSystem>().RegisterEntity(enemy, new Components.ScriptComponent
                     {
                         ScriptPath = System.IO.Path.Combine(System.Windows.Forms.Application.StartupPath, "enemy.txt")
                     });
-                    SystemManager.GetSystem<AnimationSystem>().RegisterEntity(e2, new Components.AnimationComponent
+                    SystemManager.GetSystem<AnimationSystem>().RegisterEntity(enemy, new Components.AnimationComponent
                     {
                         NoFrames = 4,
                         Speed = 10,
@@ -60,10 +60,10 @@ namespace AndResistanceWasFutile.Systems
                     });
                     // Random.Next excludes the upper bound: Y gets 0 to 39 added, X moves -80 to
                     // -41 from the spawner's X, DY is -1 or 0, and DX is 1 or 2.
-                    e2.GetComponent<Components.PositionComponent>().Y += r.Next(0, 40);
-                    e2.GetComponent<Components.PositionComponent>().X += r.Next(-80, -40) + e.GetComponent<Components.PositionComponent>().X;
-                    e2.GetComponent<Components.VelocityComponent>().DY = r.Next(-1, 1);
-                    e2.GetComponent<Components.VelocityComponent>().DX = r.Next(1, 3);
+                    enemy.GetComponent<Components.PositionComponent>().Y += r.Next(0, 40);
+                    enemy.GetComponent<Components.PositionComponent>().X += r.Next(-80, -40) + e.GetComponent<Components.PositionComponent>().X;
+                    enemy.GetComponent<Components.VelocityComponent>().DY = r.Next(-1, 1);
+                    enemy.GetComponent<Components.VelocityComponent>().DX = r.Next(1, 3);
                 }
             }
         }
