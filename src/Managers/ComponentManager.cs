@@ -76,7 +76,7 @@ namespace AndResistanceWasFutile.Managers
         public static List<IComponent> GetComponentsOnEntity(Entity e)
         {
             // Returns a copy, so the caller may change the list freely.
-            return ComponentsOnEntity[e].Values.Select(p => p).ToList();
+            return ComponentsOnEntity[e].Values.ToList();
         }
 
         public static IEnumerable<T> GetComponents<T>() where T : IComponent
