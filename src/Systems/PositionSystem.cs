@@ -8,7 +8,7 @@ namespace AndResistanceWasFutile.Systems
     {
         private List<Entity> _entities;
         private World _world;
-        private int i;
+        private int _bloodRemoved;
 
         public PositionSystem(World world)
         {
@@ -41,7 +41,7 @@ namespace AndResistanceWasFutile.Systems
                             // Removal is deferred until Flush, so the tag lists are not changed
                             // while this loop is going through them.
                             TagManager.SafeRemoveEntity(o);
-                        i++;
+                        _bloodRemoved++;
                     }
 
                 }
