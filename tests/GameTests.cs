@@ -7,7 +7,7 @@ using OpenTK.Graphics.OpenGL;
 using Xunit;
 
 /// <summary>
-/// The jobs of the running game, each in a game of its own, played through xdotool. Window pixels
+/// What the running game does, each in a game of its own, played through xdotool. Window pixels
 /// are those of the placeholder colours that escape.xml's layers use.
 /// </summary>
 public class GameTests
